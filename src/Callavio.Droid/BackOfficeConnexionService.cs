@@ -15,7 +15,7 @@ namespace Callavio.Droid
     using Newtonsoft.Json;
 
     using Callavio.BL;
-    using Callavio.BL.Logs;
+    using static Callavio.BL.Logs;
     using Callavio.BL.Managers;
     using Callavio.Core;
 
@@ -55,9 +55,13 @@ namespace Callavio.Droid
             { BaseServiceAddress = RefBaseServiceAddressRec; }
             else
             { BaseServiceAddress = RefBaseServiceAddress; }
+            if (!string.IsNullOrEmpty(new DroidSystemManager().GetUserPreferenceString(this, "ServerAddress")))
+            { BaseServiceAddress = new DroidSystemManager().GetUserPreferenceString(this, "ServerAddress"); }
         }
         private static string GetServerBaseAddress(bool testMode)
         {
+            if (!string.IsNullOrEmpty(new DroidSystemManager().GetUserPreferenceString(Application.Context, "ServerAddress")))
+            { return new DroidSystemManager().GetUserPreferenceString(Application.Context, "ServerAddress"); }
             if (testMode)
             { return RefBaseServiceAddressRec; }
             else
@@ -124,8 +128,8 @@ namespace Callavio.Droid
                     switch ((BusinessEvents.BusinessEventType)be.Type)
                     {
                         //Pour le moment les tournées d'inventaire et de dépaletisation ne sont jamais vides
-                        case BusinessEvents.BusinessEventType.InventoryShipping:
-                        case BusinessEvents.BusinessEventType.DepaletizingShipping:
+                        case BusinessEvents.BusinessEventType.ShippingInventoried:
+                        case BusinessEvents.BusinessEventType.ShippingUninventoried:
                             BusinessEventsManager.SaveBusinessEvent(be);
                             LogsManager.InsertLog(LogsType.AppWebService, string.Format("Insertion {0}", be_name));
                             break;
@@ -164,8 +168,8 @@ namespace Callavio.Droid
                     switch ((BusinessEvents.BusinessEventType)be.Type)
                     {
                         //Pour le moment les tournées d'inventaire et de dépaletisation ne contiennent pas de tag
-                        case BusinessEvents.BusinessEventType.InventoryShipping:
-                        case BusinessEvents.BusinessEventType.DepaletizingShipping:
+                        case BusinessEvents.BusinessEventType.ShippingInventoried:
+                        case BusinessEvents.BusinessEventType.ShippingUninventoried:
                             break;
                         default:
                             List<Tags> tags = ReadServiceTags(be);
@@ -193,7 +197,7 @@ namespace Callavio.Droid
                 {
                     BusinessEvents be = JsonConvert.DeserializeObject<BusinessEvents>(json_data);
                     if (be != null)
-                    { be.PublicId = System.Guid.NewGuid().ToString(); be.CreationDate = System.DateTime.Now; be.LastUpdateDate = System.DateTime.Now; be.Status = (int)BusinessEvents.BusinessEventStatus.Ready; return be; }
+                    { be.PublicId = System.Guid.NewGuid().ToString(); be.CreationDate = System.DateTime.Now; be.LastUpdateDate = System.DateTime.Now; be.Status = (int)BusinessEvents.BusinessEventStatus.ReadyToLoad; return be; }
                 }
                 return null;
             }
@@ -327,7 +331,7 @@ namespace Callavio.Droid
         {
             try
             {
-                List<Checks> checks = CheckManager.GetChecks().Where(Whr => Whr.Status == (int)Checks.CheckStatus.Ended).ToList();
+                List<Checks> checks = CheckManager.GetChecks().Where(Whr => Whr.Status == (int)Checks.CheckContextStatus.SupplierCheck).ToList();
                 foreach (Checks check in checks)
                 {
                     if (BusinessEventsManager.GetBusinessEvents().Where(Whr => Whr.CheckId == check.PublicId).Count() == 0)

@@ -59,7 +59,6 @@ namespace Callavio.Droid
                 {
                     switch (Be.Type)
                     {
-                        case (int)BusinessEvents.BusinessEventType.ShippingUninventoried:
                         case (int)BusinessEvents.BusinessEventType.ShippingInventoried:
                             ReadAllTags();
                             break;
@@ -224,7 +223,7 @@ namespace Callavio.Droid
             base.OnActivityResult(requestCode, resultCode, data);
             if (resultCode == Result.Ok)
             {
-                if (Be.Type == (int)BusinessEvents.BusinessEventType.ShippingPurchasing)
+                if (Be.Type == (int)BusinessEvents.BusinessEventType.ShippingUninventoried)
                 {
                     strResult = TagsManager.ScanNewTag(WorkingContext, Be, data.GetStringExtra("Type"), data.GetStringExtra("Quantity"));
                 }
@@ -489,7 +488,7 @@ namespace Callavio.Droid
                     alertDialog.SetButton2("Oui", (sender, ev) =>
                     {
                         ScanTagFromMenu(TagsList[MenuInfo.Position], (UsersManager.ContextMenuTagType)item.ItemId);
-                        Be = BusinessEventsManager.SetBusinessEventStatusToCancel(Be, TagsList);
+                        Be = BusinessEventsManager.SetBusinessEventStatusToCancel(clickedBe, TagsManager.GetTags(clickedBe.Id));
                         BindControls();
                     });
                     alertDialog.SetButton("Non", (sender, ev) => { });

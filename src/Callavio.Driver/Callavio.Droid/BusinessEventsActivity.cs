@@ -21,8 +21,7 @@ using ZXing.Mobile;
 
 using Callavio.BL;
 using Callavio.BL.Managers;
-using Callavio.BL.Business;
-using Callavio.BL.Checks;
+using static Callavio.BL.Checks;
 using Callavio.Droid.Adapters;
 
 namespace Callavio.Droid
@@ -243,9 +242,6 @@ namespace Callavio.Droid
 
                 EditBarCode.Text = "";
             }
-
-            Player = MediaPlayer.Create(this, Resource.Raw.error1);
-            Player.Start();
         }
         void BindScreen(bool getServerDatas)
         {
@@ -262,6 +258,7 @@ namespace Callavio.Droid
             BeGrpd = BeList.Where(Whr => Whr.Type != 20 && Whr.Type != 21).GroupBy(d => new { ClientId = d.ClientId, Date = d.CreationDate.Date, d.DestZip, d.DestTown, d.DestAddress, d.DestName, d.Type, d.Status })
                 .Select(a => new BusinessEvents
                 {
+                    Id = a.Select(Rd => Rd.Id).FirstOrDefault(),
                     ClientId = a.Key.ClientId,
                     CreationDate = a.Key.Date,
                     DestZip = a.Key.DestZip,

@@ -32,8 +32,8 @@ namespace Callavio.Droid
             // construction message
             TextView textMessage = FindViewById<TextView>(Resource.Id.textView1);
             switch ((BusinessEvents.BusinessEventType)Be.Type) {
-                case BusinessEvents.BusinessEventType.SupplyingStocks:
-                case BusinessEvents.BusinessEventType.SellingStocks:
+                case BusinessEvents.BusinessEventType.ShippingRefilling:
+                case BusinessEvents.BusinessEventType.ShippingRetreival:
                     textMessage.Text = "\n\nSaisir la quantité pour la commande\n\n " + 
                         BusinessEvents.GetBusinessEventTypeDescription((BusinessEvents.BusinessEventType)Be.Type) + "\n";
                     break;

@@ -1,0 +1,7 @@
+namespace Callavio.BL.Contracts
+{
+    public interface IBusinessEntity
+    {
+        int Id { get; set; }
+    }
+}
