@@ -258,7 +258,7 @@ namespace Callavio.Droid
             try
             {
                 int Status = (int)status; int Type = (int)type;
-                List<BusinessEvents> bes = BusinessEventsManager.GetBusinessEvents().Where(Whr => Whr.Status == Status && Whr.Type == Type).ToList();
+                List<BusinessEvents> bes = BusinessEventsManager.GetBusinessEvents().Where(Whr => Whr.Status == Status && Whr.Type == Type && (string.IsNullOrEmpty(Whr.CheckId) || CheckManager.GetChecks().Any(Chk => Chk.PublicId == Whr.CheckId && Chk.Status == (int)Checks.CheckContextStatus.SupplierCheck))).ToList();
                 foreach (BusinessEvents be in bes)
                 {
                     string operation_result = SendRequest(be);

@@ -490,6 +490,21 @@ namespace Android.App
             }
         }
 
+        // back: an open menu or dialog closes first
+        public static bool Dismiss()
+        {
+            bool open = OpenMenu != null || Dialogs.Count > 0;
+            if (OpenMenu != null)
+            {
+                OpenMenu = null;
+            }
+            else if (Dialogs.Count > 0)
+            {
+                Dialogs.RemoveAt(Dialogs.Count - 1);
+            }
+            return open;
+        }
+
         public static void ClickDialogButton(AlertDialog dialog, string text)
         {
             Dialogs.Remove(dialog);

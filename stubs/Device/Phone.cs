@@ -133,7 +133,10 @@ namespace Callavio.Device
                     ActivityThread.ClickDialogButton(dialog, arg);
                     return null;
                 case "back":
-                    ActivityThread.Current?.OnBackPressed();
+                    if (!ActivityThread.Dismiss())
+                    {
+                        ActivityThread.Current?.OnBackPressed();
+                    }
                     return null;
                 case "gps":
                     LocationManager.Instance.SetLocation(double.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(args[1], System.Globalization.CultureInfo.InvariantCulture));
