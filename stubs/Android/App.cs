@@ -377,17 +377,28 @@ namespace Android.App
         {
             App = app;
             UiThread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(new UiSynchronizationContext());
             Activities.Clear();
             Dialogs.Clear();
             Toasts.Clear();
             Sounds.Clear();
             OpenMenu = null;
+            ZXing.Mobile.MobileBarcodeScanner.Active = null;
             while (UiQueue.TryDequeue(out _))
             {
             }
             Type launcher = app.GetTypes().First(Whr => Whr.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Start(new Intent(Application.Context, launcher), null, -1);
             RunPending();
+        }
+
+        // as Android's main looper: an await on the UI thread goes on there, after the current call
+        class UiSynchronizationContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                ActivityThread.Post(() => d(state));
+            }
         }
 
         public static void Post(Action action)

@@ -15,7 +15,7 @@ namespace ZXing.Mobile
         TaskCompletionSource<Result> scan;
 
         // the scanner showing its camera, if any
-        public static MobileBarcodeScanner Active { get; private set; }
+        public static MobileBarcodeScanner Active { get; internal set; }
 
         public bool UseCustomOverlay { get; set; }
         public View CustomOverlay { get; set; }
