@@ -27,7 +27,8 @@ namespace Callavio.Tests
             Assert.Contains("== Callavio2 ==", screen);
             Assert.Contains("| DDC | Client CLI001 | 2 archive(s)", screen);
             Assert.Contains("| LF | Client CLI001 | 2 article(s)", screen);
-            Assert.Contains("== Callavio ==", Run("back"));
+            Assert.Contains("== Chargement LF ==", Run("item 1"));
+            Assert.Contains("== Callavio ==", Run("back", "back"));
         }
 
         [Fact]
