@@ -57,7 +57,7 @@ namespace Callavio.BackOffice
             service.MapGet("/GetTags/{user}/{company}/{name}", (string user, string company, string name) =>
             {
                 Mission mission = store.FindMission(user, company, name.Replace("€", "/"));
-                return Json(mission == null ? new List<TagAnswer>() : mission.ToTags());
+                return Json(mission == null ? new List<JObject>() : mission.Tags ?? new List<JObject>());
             });
             service.MapPost("/PostTag/{equipment}/{user}/{company}", async (HttpRequest request, string equipment, string user, string company) =>
             {
@@ -250,22 +250,16 @@ namespace Callavio.BackOffice
             get { return BusinessEvent == null ? null : (string)BusinessEvent["Name"]; }
         }
 
-        public BusinessEventAnswer ToBusinessEvent()
+        public JObject ToBusinessEvent()
         {
-            JObject source = BusinessEvent == null ? new JObject() : (JObject)BusinessEvent.DeepClone();
+            JObject answer = BusinessEvent == null ? new JObject() : (JObject)BusinessEvent.DeepClone();
             // ItemTypeList travels as a string holding a JSON dictionary; the data file may give it as an object.
-            if (source["ItemTypeList"] is JObject itemTypes)
+            if (answer["ItemTypeList"] is JObject itemTypes)
             {
-                source["ItemTypeList"] = itemTypes.ToString(Formatting.None);
+                answer["ItemTypeList"] = itemTypes.ToString(Formatting.None);
             }
-            BusinessEventAnswer answer = source.ToObject<BusinessEventAnswer>();
-            answer.LastUpdateBackOffice = LastUpdate;
+            answer["LastUpdateBackOffice"] = LastUpdate;
             return answer;
-        }
-
-        public List<TagAnswer> ToTags()
-        {
-            return (Tags ?? new List<JObject>()).Select(tag => tag.ToObject<TagAnswer>()).ToList();
         }
     }
 
@@ -274,52 +268,5 @@ namespace Callavio.BackOffice
     {
         public string BeName { get; set; }
         public DateTime LastUpdate { get; set; }
-    }
-
-    // As Callavio.BL.BusinessEvents.
-    sealed class BusinessEventAnswer
-    {
-        public int Id { get; set; }
-        public string PublicId { get; set; }
-        public string CheckId { get; set; }
-        public DateTime CreationDate { get; set; }
-        public DateTime LastUpdateDate { get; set; }
-        public DateTime LastUpdateBackOffice { get; set; }
-        public int Type { get; set; }
-        public int Status { get; set; }
-        public string Name { get; set; }
-        public string BoName { get; set; }
-        public string NovadocId { get; set; }
-        public string Tag { get; set; }
-        public int TagsToScan { get; set; }
-        public int TagsWharehouseMissing { get; set; }
-        public string ClientId { get; set; }
-        public string DestAddress { get; set; }
-        public string DestZip { get; set; }
-        public string DestTown { get; set; }
-        public string DestInstructions { get; set; }
-        public string DestPhone { get; set; }
-        public string DestName { get; set; }
-        public string RegexMasterType { get; set; }
-        public string RegexMaster { get; set; }
-        public string RegexDetail { get; set; }
-        public bool WithCheck { get; set; }
-        public bool WithDuplicates { get; set; }
-        public string ItemTypeList { get; set; }
-    }
-
-    // As Callavio.BL.Tags.
-    sealed class TagAnswer
-    {
-        public int Id { get; set; }
-        public string IdBusinessEvents { get; set; }
-        public DateTime ScanDate { get; set; }
-        public string MasterTypeTag { get; set; }
-        public string MasterTag { get; set; }
-        public string DetailTag { get; set; }
-        public int Status { get; set; }
-        public int ScanSource { get; set; }
-        public long ScanQuantity { get; set; }
-        public string TagKey { get; set; }
     }
 }
