@@ -55,13 +55,15 @@ namespace Callavio.Droid
             { BaseServiceAddress = RefBaseServiceAddressRec; }
             else
             { BaseServiceAddress = RefBaseServiceAddress; }
-            if (!string.IsNullOrEmpty(new DroidSystemManager().GetUserPreferenceString(this, "ServerAddress")))
-            { BaseServiceAddress = new DroidSystemManager().GetUserPreferenceString(this, "ServerAddress"); }
+            string serverAddress = new DroidSystemManager().GetUserPreferenceString(this, "ServerAddress");
+            if (!string.IsNullOrEmpty(serverAddress))
+            { BaseServiceAddress = serverAddress; }
         }
         private static string GetServerBaseAddress(bool testMode)
         {
-            if (!string.IsNullOrEmpty(new DroidSystemManager().GetUserPreferenceString(Application.Context, "ServerAddress")))
-            { return new DroidSystemManager().GetUserPreferenceString(Application.Context, "ServerAddress"); }
+            string serverAddress = new DroidSystemManager().GetUserPreferenceString(Application.Context, "ServerAddress");
+            if (!string.IsNullOrEmpty(serverAddress))
+            { return serverAddress; }
             if (testMode)
             { return RefBaseServiceAddressRec; }
             else
@@ -258,7 +260,8 @@ namespace Callavio.Droid
             try
             {
                 int Status = (int)status; int Type = (int)type;
-                List<BusinessEvents> bes = BusinessEventsManager.GetBusinessEvents().Where(Whr => Whr.Status == Status && Whr.Type == Type && (string.IsNullOrEmpty(Whr.CheckId) || CheckManager.GetChecks().Any(Chk => Chk.PublicId == Whr.CheckId && Chk.Status == (int)Checks.CheckContextStatus.SupplierCheck))).ToList();
+                List<string> endedChecks = CheckManager.GetChecks().Where(Whr => Whr.Status == (int)Checks.CheckContextStatus.SupplierCheck).Select(Sel => Sel.PublicId).ToList();
+                List<BusinessEvents> bes = BusinessEventsManager.GetBusinessEvents().Where(Whr => Whr.Status == Status && Whr.Type == Type && (string.IsNullOrEmpty(Whr.CheckId) || endedChecks.Contains(Whr.CheckId))).ToList();
                 foreach (BusinessEvents be in bes)
                 {
                     string operation_result = SendRequest(be);
