@@ -137,6 +137,8 @@ namespace Callavio.Droid
                             break;
                         default:
                             tags = ReadServiceTags(be);
+                            if (tags == null)
+                            { LogsManager.InsertLog(LogsType.AppError, string.Format("Pas de retour service de {0}", be_name)); break; }
                             if (be.TagsToScan + be.TagsWharehouseMissing == tags.Count)
                             {
                                 BusinessEventsManager.SaveBusinessEvent(be);
@@ -175,6 +177,8 @@ namespace Callavio.Droid
                             break;
                         default:
                             List<Tags> tags = ReadServiceTags(be);
+                            if (tags == null)
+                            { LogsManager.InsertLog(LogsType.AppError, string.Format("Pas de retour service de {0}", be_name)); break; }
                             BusinessEvents be_local = BusinessEventsManager.GetBusinessEvent(be_name);
                             foreach (Tags tag in tags)
                             { TagsManager.UpdateTag(be_local.Id, be_local.PublicId, tag); }
@@ -216,6 +220,8 @@ namespace Callavio.Droid
                 if (be != null)
                 {
                     string json_data = GetHttpRequest(string.Format("{0}/GetTags/{1}/{2}/{3}", BaseServiceAddress, UsersManager.GetUserId(), UsersManager.GetCompanyId(), be.Name.Replace("/", "€")));
+                    if (json_data == null)
+                    { return null; }
                     if (!string.IsNullOrEmpty(json_data))
                     { tags = JsonConvert.DeserializeObject<List<Tags>>(json_data); }
                 }

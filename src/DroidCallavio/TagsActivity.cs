@@ -142,6 +142,7 @@ namespace Callavio.Droid
                 {
                     Player = MediaPlayer.Create(this, Resource.Raw.Erreur);
                     Player.Start();
+                    Player.Completion += (s, ev) => ((MediaPlayer)s).Release();
                 }
                 else
                 {
@@ -174,6 +175,7 @@ namespace Callavio.Droid
                 {
                     Player = MediaPlayer.Create(this, Resource.Raw.Erreur);
                     Player.Start();
+                    Player.Completion += (s, ev) => ((MediaPlayer)s).Release();
                 }
             }
         }
@@ -212,6 +214,7 @@ namespace Callavio.Droid
                 {
                     Player = MediaPlayer.Create(this, Resource.Raw.Erreur);
                     Player.Start();
+                    Player.Completion += (s, ev) => ((MediaPlayer)s).Release();
                 }
             }
         }
@@ -248,6 +251,7 @@ namespace Callavio.Droid
             {
                 Player = MediaPlayer.Create(this, Resource.Raw.Succes);
                 Player.Start();
+                Player.Completion += (s, ev) => ((MediaPlayer)s).Release();
 
                 BindControls();
             }
@@ -255,6 +259,7 @@ namespace Callavio.Droid
             {
                 Player = MediaPlayer.Create(this, Resource.Raw.Erreur);
                 Player.Start();
+                Player.Completion += (s, ev) => ((MediaPlayer)s).Release();
             }
         }
 
@@ -268,6 +273,7 @@ namespace Callavio.Droid
             {
                 Player = MediaPlayer.Create(this, Resource.Raw.Erreur);
                 Player.Start();
+                Player.Completion += (s, ev) => ((MediaPlayer)s).Release();
             }
         }
 

@@ -382,6 +382,8 @@ namespace Android.App
             Dialogs.Clear();
             Toasts.Clear();
             Sounds.Clear();
+            Android.Media.MediaPlayer.Players = 0;
+            Android.Locations.LocationManager.Instance.Clear();
             OpenMenu = null;
             ZXing.Mobile.MobileBarcodeScanner.Active = null;
             while (UiQueue.TryDequeue(out _))

@@ -1,4 +1,4 @@
-// Stand-in: plain stand-in of Mono.Android's small namespaces (OS, Graphics, Media, Locations, Runtime, Text, Resource).
+// Stand-in: plain stand-in of Mono.Android's small namespaces (OS, Graphics, Media, Locations, Runtime, Text, Resource) and Java.IO.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -186,19 +186,41 @@ namespace Android.Graphics
 
 namespace Android.Media
 {
-    // playing = the device prints the raw resource's name
+    // playing = the device prints the raw resource's name; as on a phone, only so many players live until released (past that, Create gives null)
     public class MediaPlayer
     {
+        internal const int MaxPlayers = 16;
+        internal static int Players;
+
         string name;
+        bool released;
+
+        public event EventHandler Completion;
 
         public static MediaPlayer Create(Context context, int resid)
         {
+            if (Players >= MaxPlayers)
+            {
+                return null;
+            }
+            Players++;
             return new MediaPlayer { name = ActivityThread.ResourceName("Raw", resid) };
         }
 
+        // the sound is short: it ends after the current call
         public void Start()
         {
             ActivityThread.Sounds.Add(name);
+            ActivityThread.Post(() => Completion?.Invoke(this, EventArgs.Empty));
+        }
+
+        public void Release()
+        {
+            if (!released)
+            {
+                released = true;
+                Players--;
+            }
         }
     }
 }
@@ -273,6 +295,15 @@ namespace Android.Locations
             }
         }
 
+        // a new start of the phone: no listener is left from before
+        internal void Clear()
+        {
+            lock (listeners)
+            {
+                listeners.Clear();
+            }
+        }
+
         public void SetLocation(double latitude, double longitude)
         {
             ILocationListener[] current;
@@ -302,9 +333,20 @@ namespace Android.Locations
         {
         }
 
+        // no geocoding service can be reached from this phone: Android throws, as it does without network
         public Task<IList<Address>> GetFromLocationAsync(double latitude, double longitude, int maxResults)
         {
-            return Task.FromResult<IList<Address>>(new List<Address>());
+            return Task.FromException<IList<Address>>(new Java.IO.IOException("Service not Available"));
+        }
+    }
+}
+
+namespace Java.IO
+{
+    public class IOException : Exception
+    {
+        public IOException(string message) : base(message)
+        {
         }
     }
 }

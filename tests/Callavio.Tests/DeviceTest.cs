@@ -20,6 +20,7 @@ namespace Callavio.Tests
         protected Phone Phone;
         protected WebApplication Server;
         protected string ServerAddress = "http://127.0.0.1:9/CallavioServices.svc";
+        protected bool TagsUnavailable;
 
         protected DeviceTest()
         {
@@ -47,6 +48,16 @@ namespace Callavio.Tests
         {
             File.WriteAllText(Path.Combine(Folder, "missions.json"), data);
             Server = BackOfficeServer.Build(new[] { "--urls", "http://127.0.0.1:0", "--data", Path.Combine(Folder, "missions.json"), "--received", Path.Combine(Folder, "received") });
+            // a passing failure of the labels' download, when a test asks for it
+            Server.Use(async (context, next) =>
+            {
+                if (TagsUnavailable && context.Request.Path.Value.Contains("/GetTags/"))
+                {
+                    context.Response.StatusCode = 503;
+                    return;
+                }
+                await next();
+            });
             Task.Run(() => Server.StartAsync()).Wait();
             ServerAddress = Server.Urls.First() + BackOfficeServer.BasePath;
             return Path.Combine(Folder, "received");

@@ -38,7 +38,7 @@ namespace Callavio.Tests
             Start();
             Run("item 0");
 
-            string screen = Run("type EditBarCode 01CLI0019999999999");
+            string screen = Run(Enumerable.Repeat("type EditBarCode 01CLI0019999999999", 20).ToArray());
             Assert.Contains("[son] error1", screen);
 
             screen = Run("type EditBarCode 01CLI0010000012345");
@@ -79,7 +79,7 @@ namespace Callavio.Tests
             string screen = Run("type EditBarCode " + Code(be, 1));
             Assert.Contains("ButtonScanTotal: 1 / 3", screen);
             Assert.Contains("0: listcheck", screen);
-            Assert.Contains("[son] Erreur", Run("type EditBarCode CLI0019999999999999"));
+            Assert.Contains("[son] Erreur", Run(Enumerable.Repeat("type EditBarCode CLI0019999999999999", 20).ToArray()));
             Assert.Contains("ButtonScanTotal: 2 / 3", Run("item 1"));
 
             Assert.Contains("Archive non conforme", Run("long 2"));
@@ -137,7 +137,7 @@ namespace Callavio.Tests
             Assert.Contains("== Caméra ==", screen);
             Assert.Contains("[son] beep", screen);
             Assert.Contains("buttonCount: 1 / 1", screen);
-            Assert.Contains("[son] buzzer", Run("scan CLI0010001234800001"));
+            Assert.Contains("[son] buzzer", Run(Enumerable.Repeat("scan CLI0010001234800001", 20).ToArray()));
             Assert.Contains("== Callavio ==", Run("tap imgButtonCancel"));
 
             Run("start BarCodeActivity BusinessEventID=" + ddc.Id + " WorkingContext=0");
@@ -151,17 +151,20 @@ namespace Callavio.Tests
         public void ClientSignatureStoresTheCheckAndMovesTheEventsOn(bool signed)
         {
             BusinessEvents be = Mission(Type.ShippingRetreival, "00012345", status: Status.Unloaded);
+            BusinessEvents lf = Mission(Type.ShippingPurchasing, "00012346", status: Status.Loaded);
             Start();
-            Run("item 0", "check RadioChecking", "select SpinnerOperationPoints 1");
+            Assert.DoesNotContain("| LF |", Run("item 0", "check RadioChecking", "select SpinnerOperationPoints 1"));
 
             Assert.Contains("buttonValid: Valider (désactivé)", Run("tap BtnCheck"));
             Run("gps 45.76 4.85", signed ? "sign" : "gps 45.76 4.85", "type EditTxtComment RAS");
             Assert.Contains("BtnCheck: Signature chauffeur", Run("tap buttonValid"));
+            Assert.Contains("EditBarCode", Run("check RadioLoading"));
 
             Checks check = CheckManager.GetChecks().Single();
             Assert.Equal(("RAS", 45.76, 4.85), (check.ClientComments, check.GpsLatitude, check.GpsLongitude));
             Assert.StartsWith("DDC DDC 00012345 : 0 validé(s) / 2", check.OperationDescription);
             Assert.Equal((check.PublicId, (int)Status.SupplierChecked), (Stored(be).CheckId, Stored(be).Status));
+            Assert.Equal((int)Status.Loaded, Stored(lf).Status);
             string picture = Path.Combine(Folder, "Checks", check.PictureFileName);
             Assert.Equal(signed, File.Exists(picture));
             Assert.True(!signed || File.ReadAllBytes(picture).Take(4).SequenceEqual(new byte[] { 137, 80, 78, 71 }));

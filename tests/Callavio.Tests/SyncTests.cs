@@ -36,6 +36,14 @@ namespace Callavio.Tests
             Assert.Equal(3, BusinessEventsManager.GetBusinessEvent("A1").TagsToScan);
             Assert.Equal(3, TagsManager.GetTags(be.Id).Count);
 
+            TagsUnavailable = true;
+            File.WriteAllText(Path.Combine(Folder, "missions.json"), Data(Ddc("A1", "2026-01-03T08:00:00", 3), Ddc("A2", "2026-01-03T08:00:00", 1)));
+            Start();
+            Assert.Equal(3, TagsManager.GetTags(be.Id).Count);
+            Assert.Null(BusinessEventsManager.GetBusinessEvent("A2"));
+            Assert.Contains(LogsManager.GetLogs(), Whr => Whr.Type == (int)Logs.LogsType.AppError && Whr.Description == "Pas de retour service de A2");
+            TagsUnavailable = false;
+
             File.WriteAllText(Path.Combine(Folder, "missions.json"), Data());
             Assert.Contains("list: 0 ligne(s)", Start());
             Assert.Empty(DataBaseRepository.GetTags());

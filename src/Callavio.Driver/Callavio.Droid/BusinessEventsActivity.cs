@@ -207,6 +207,7 @@ namespace Callavio.Droid
 
                                 Player = MediaPlayer.Create(this, Resource.Raw.success1);
                                 Player.Start();
+                                Player.Completion += (s, ev) => ((MediaPlayer)s).Release();
 
                                 // Si tout est complet, on change d'écran
                                 List<Tags> lstTags = new List<Tags>();
@@ -236,6 +237,7 @@ namespace Callavio.Droid
                         {
                             Player = MediaPlayer.Create(this, Resource.Raw.error1);
                             Player.Start();
+                            Player.Completion += (s, ev) => ((MediaPlayer)s).Release();
                         } 
                     }
                 }
@@ -281,6 +283,7 @@ namespace Callavio.Droid
             ListAdapter = new BusinessEventsListAdapter(this, BeGrpd);
 
             BtnCheck.Visibility = ViewStates.Visible;
+            EditBarCode.Visibility = ViewStates.Visible;
             switch (BusinessEventsManager.GetCheckContext(WorkingContext, OperationPoint))
             {
                 case CheckContextStatus.ClientCheck:

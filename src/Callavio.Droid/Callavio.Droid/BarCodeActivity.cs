@@ -174,6 +174,7 @@ namespace Callavio.Droid
                 }
             }
             Player.Start();
+            Player.Completion += (s, ev) => ((MediaPlayer)s).Release();
         }
     }
 }

@@ -187,8 +187,16 @@ namespace Callavio.Droid
         private async void GeocodeLocation()
         {
             var coder = new Geocoder(this);
-            IList<Address> addressList = await coder.GetFromLocationAsync(GpsLatitude, GpsLongitude, 10);
-            if(addressList.Count>0)
+            IList<Address> addressList = null;
+            try
+            {
+                addressList = await coder.GetFromLocationAsync(GpsLatitude, GpsLongitude, 10);
+            }
+            catch (Java.IO.IOException)
+            {
+                // pas de réseau ou pas de service de géocodage : la position reste en coordonnées
+            }
+            if(addressList != null && addressList.Count>0)
             {
                 GpsAddress = addressList.FirstOrDefault();
             }

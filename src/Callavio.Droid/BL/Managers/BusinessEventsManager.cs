@@ -114,6 +114,7 @@ namespace Callavio.BL.Managers
 
                         be = GetBusinessEvents(lstStatus, BusinessEvents.BusinessEventType.ShippingRetreival, opPoint[0], opPoint[1]);
 
+                        lstStatus = new List<BusinessEvents.BusinessEventStatus>();
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.Loaded);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.ClientChecked);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.SupplierChecked);
@@ -121,6 +122,7 @@ namespace Callavio.BL.Managers
 
                         be.AddRange(GetBusinessEvents(lstStatus, BusinessEvents.BusinessEventType.ShippingRefilling, opPoint[0], opPoint[1]));
 
+                        lstStatus = new List<BusinessEvents.BusinessEventStatus>();
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.Unloaded);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.ClientChecked);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.SupplierChecked);
@@ -128,6 +130,7 @@ namespace Callavio.BL.Managers
 
                         be.AddRange(GetBusinessEvents(lstStatus, BusinessEvents.BusinessEventType.ShippingPurchasing, opPoint[0], opPoint[1]));
 
+                        lstStatus = new List<BusinessEvents.BusinessEventStatus>();
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.Loaded);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.ClientChecked);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.SupplierChecked);
@@ -213,6 +216,7 @@ namespace Callavio.BL.Managers
 
                         be = GetBusinessEvents(lstStatus, BusinessEvents.BusinessEventType.ShippingRetreival, opPoint[0], opPoint[1]);
 
+                        lstStatus = new List<BusinessEvents.BusinessEventStatus>();
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.Loaded);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.ClientChecked);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.SupplierChecked);
@@ -220,6 +224,7 @@ namespace Callavio.BL.Managers
 
                         be.AddRange(GetBusinessEvents(lstStatus, BusinessEvents.BusinessEventType.ShippingRefilling, opPoint[0], opPoint[1]));
 
+                        lstStatus = new List<BusinessEvents.BusinessEventStatus>();
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.Unloaded);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.ClientChecked);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.SupplierChecked);
@@ -227,6 +232,7 @@ namespace Callavio.BL.Managers
 
                         be.AddRange(GetBusinessEvents(lstStatus, BusinessEvents.BusinessEventType.ShippingPurchasing, opPoint[0], opPoint[1]));
 
+                        lstStatus = new List<BusinessEvents.BusinessEventStatus>();
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.Loaded);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.ClientChecked);
                         lstStatus.Add(BusinessEvents.BusinessEventStatus.SupplierChecked);
