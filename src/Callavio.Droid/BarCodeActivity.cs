@@ -18,8 +18,6 @@ namespace Callavio.Droid
     [Activity(Label = "Flashage codes barres", Icon = "@drawable/icon")]
     public class BarCodeActivity : Activity
     {
-        private const int UninventoriedScanType = 20;
-
         protected IList<Tags> Tags;
         protected BusinessEvents Be;
         private MediaPlayer Player;
@@ -90,10 +88,10 @@ namespace Callavio.Droid
 
         private void BindData() {
             WorkingContext = (BusinessEventsManager.WorkingContextType) Intent.GetIntExtra("WorkingContext", -1);
-            int be = Intent.GetIntExtra("BusinessEventID", 0);
-            if (be > 0) {
-                Be = BusinessEventsManager.GetBusinessEvent(be);
-                Tags = TagsManager.GetTags(be);
+            int beId = Intent.GetIntExtra("BusinessEventID", 0);
+            if (beId > 0) {
+                Be = BusinessEventsManager.GetBusinessEvent(beId);
+                Tags = TagsManager.GetTags(beId);
             }
         }
         private void RefreshCounters()
@@ -135,7 +133,7 @@ namespace Callavio.Droid
         }
         private void ScanTag(string tagScanned, Callavio.BL.Tags.ScanSourceType scanSource)
         {
-            if (Be.Type == UninventoriedScanType)
+            if (Be.Type == (int)BusinessEvents.BusinessEventType.ShippingInventoried)
             {
                 if (Tags.Where(Whr => Whr.DetailTag == tagScanned).Count() == 0)
                 {
