@@ -77,7 +77,7 @@ namespace Callavio.Droid
             EditBarCode = FindViewById<EditText>(Resource.Id.EditBarCode);
             EditBarCode.RequestFocus();
             InputMethodManager InputManager = (InputMethodManager)this.GetSystemService(Context.InputMethodService);
-            InputManager.HideSoftInputFromInputMethod(EditBarCode.WindowToken, 0);
+            InputManager.HideSoftInputFromInputMethod(EditBarCode.WindowToken, HideSoftInputFlags.None);
             EditBarCode.TextChanged += EditBarCode_TextChanged;
 
             BtnCheck = FindViewById<Button>(Resource.Id.BtnCheck);
@@ -112,12 +112,12 @@ namespace Callavio.Droid
         }
         protected override void OnListItemClick(ListView l, View v, int position, long id)
         {           
-            string te = JsonConvert.SerializeObject(BeGrpd[position]);
+            string jsonBe = JsonConvert.SerializeObject(BeGrpd[position]);
 
             Intent TagsActivity = new Intent(this, typeof(TagsActivity));
             TagsActivity.PutExtra("WorkingContext", (int)WorkingContext);
             TagsActivity.PutExtra("OperationPoint", OperationPoint);
-            TagsActivity.PutExtra("BusinessEvent", te);
+            TagsActivity.PutExtra("BusinessEvent", jsonBe);
             StartActivity(TagsActivity);
         }
         void OpenCheckScreen()
@@ -151,22 +151,22 @@ namespace Callavio.Droid
         }
         void EditBarCode_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
         {
-            int BarCodeCchar = 18;
+            int BarCodeLength = 18;
             EditBarCode = (EditText)sender;
 
 
-            if (EditBarCode.Text.Length >= BarCodeCchar)
+            if (EditBarCode.Text.Length >= BarCodeLength)
             {
-                int BarCodeLoop = EditBarCode.Text.Length / BarCodeCchar;
+                int BarCodeLoop = EditBarCode.Text.Length / BarCodeLength;
                 string[] BarCodeArray = new string[BarCodeLoop];
 
                 for (int i=0; i<BarCodeLoop; i++)
                 {
-                    BarCodeArray[i] = EditBarCode.Text.Substring(i * BarCodeCchar, BarCodeCchar);
+                    BarCodeArray[i] = EditBarCode.Text.Substring(i * BarCodeLength, BarCodeLength);
                 }
                 foreach (string BarCode in BarCodeArray)
                 {
-                    if (BarCode.Length == BarCodeCchar)
+                    if (BarCode.Length == BarCodeLength)
                     {
                         string TagType = BarCode.Substring(0, 2);
                         string ClientId = BarCode.Substring(2, 6);
@@ -221,8 +221,8 @@ namespace Callavio.Droid
                                 if (TotalTagsToScan == TotalTagsChecked)
                                 {
                                     Intent TagsActivity = new Intent(this, typeof(TagsActivity));
-                                    string te = JsonConvert.SerializeObject(be);
-                                    TagsActivity.PutExtra("BusinessEvent", te);
+                                    string jsonBe = JsonConvert.SerializeObject(be);
+                                    TagsActivity.PutExtra("BusinessEvent", jsonBe);
                                     TagsActivity.PutExtra("WorkingContext", (int)WorkingContext);
                                     TagsActivity.PutExtra("OperationPoint", OperationPoint);
                                     StartActivity(TagsActivity);
@@ -257,7 +257,7 @@ namespace Callavio.Droid
             BeList = BusinessEventsManager.GetBusinessEvents(WorkingContext, OperationPoint, ClientID, DestAddress, CreationDate);
 
             // Grouping pi by BusinessOrder and date
-            BeGrpd = BeList.Where(Whr => Whr.Type != 20 && Whr.Type != 21).GroupBy(d => new { ClientId = d.ClientId, Date = d.CreationDate.Date, d.DestZip, d.DestTown, d.DestAddress, d.DestName, d.Type, d.Status })
+            BeGrpd = BeList.Where(Whr => Whr.Type != (int)BusinessEvents.BusinessEventType.ShippingInventoried && Whr.Type != (int)BusinessEvents.BusinessEventType.ShippingUninventoried).GroupBy(d => new { ClientId = d.ClientId, Date = d.CreationDate.Date, d.DestZip, d.DestTown, d.DestAddress, d.DestName, d.Type, d.Status })
                 .Select(a => new BusinessEvents
                 {
                     Id = a.Select(Rd => Rd.Id).FirstOrDefault(),
@@ -277,7 +277,7 @@ namespace Callavio.Droid
                     WithCheck = a.Select(Rd => Rd.WithCheck).FirstOrDefault(),
                     WithDuplicates = a.Select(Rd => Rd.WithDuplicates).FirstOrDefault()
                     }).ToList();
-            ((List<BusinessEvents>)BeGrpd).AddRange(BeList.Where(Whr => Whr.Type == 20 || Whr.Type == 21));
+            ((List<BusinessEvents>)BeGrpd).AddRange(BeList.Where(Whr => Whr.Type == (int)BusinessEvents.BusinessEventType.ShippingInventoried || Whr.Type == (int)BusinessEvents.BusinessEventType.ShippingUninventoried));
 
 
             ListAdapter = new BusinessEventsListAdapter(this, BeGrpd);
