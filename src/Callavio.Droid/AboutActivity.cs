@@ -218,8 +218,7 @@ namespace Callavio.Droid
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
             base.OnCreateOptionsMenu(menu);
-            var inflater = MenuInflater; 
-            inflater.Inflate(Resource.Menu.Menu, menu);
+            MenuInflater.Inflate(Resource.Menu.Menu, menu);
             return true;
         }
         public override bool OnOptionsItemSelected(IMenuItem item)

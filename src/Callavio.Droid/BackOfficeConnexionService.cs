@@ -516,7 +516,7 @@ namespace Callavio.Droid
                 string operationResult = string.Format("{0}/TestFull/{1}/{2}/{3}", BaseServiceAddress, UsersManager.GetEquipmentId(), UsersManager.GetUserId(), UsersManager.GetCompanyId());
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format("{0}/TestFull/{1}/{2}/{3}", BaseServiceAddress, UsersManager.GetEquipmentId(), UsersManager.GetUserId(), UsersManager.GetCompanyId()));
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-                { operationResult = (new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8)).ReadToEnd().ToString(); }
+                { operationResult = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8).ReadToEnd(); }
                 operationResult = operationResult.Replace('"', ' ').Trim();
                 operationResult = operationResult.Replace("<br>", "\n");
                 LogsManager.InsertLog(LogsType.AppWebService, string.Format("Test service : {0}", operationResult));

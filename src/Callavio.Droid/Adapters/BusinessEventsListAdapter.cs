@@ -53,7 +53,7 @@ namespace Callavio.Droid.Adapters
                     iv.SetImageResource(CommonResources.GetBusinessEventStatusIcon(beStatus,beType));
                 }
 
-                view.FindViewById<TextView>(Resource.Id.txtRowId).Text = string.Format("{0}", Callavio.BL.BusinessEvents.GetBusinessEventTypeDescription((BusinessEvents.BusinessEventType)item.Type));
+                view.FindViewById<TextView>(Resource.Id.txtRowId).Text = string.Format("{0}", Callavio.BL.BusinessEvents.GetBusinessEventTypeDescription(beType));
                 view.FindViewById<TextView>(Resource.Id.txtRowName).Text = string.Format("{0}", item.BoName);
                 view.FindViewById<TextView>(Resource.Id.txtRowBoName).Text = string.Format("{0}", item.DestName);
 
