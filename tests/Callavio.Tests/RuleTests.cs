@@ -10,7 +10,7 @@ using Type = Callavio.BL.BusinessEvents.BusinessEventType;
 
 namespace Callavio.Tests
 {
-    // the rules the jobs rest on
+    // the rules the screens rest on
     public class RuleTests : DeviceTest
     {
         static int[] Steps(BusinessEvents be, int count)

@@ -8,8 +8,8 @@ using Status = Callavio.BL.BusinessEvents.BusinessEventStatus;
 
 namespace Callavio.Tests
 {
-    // one test a job, through the activities as the device drives them
-    public class JobTests : DeviceTest
+    // each screen, through the activities as the device drives them
+    public class ScreenTests : DeviceTest
     {
         [Fact]
         public void LauncherListsClientMissionsAndOpensTheMissionScreen()
