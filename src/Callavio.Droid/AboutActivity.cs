@@ -200,6 +200,10 @@ namespace Callavio.Droid
             {
                 GpsAddress = addressList.FirstOrDefault();
             }
+            else
+            {
+                GpsAddress = null;
+            }
 
             if (ToggleBtnGpsTest.Checked)
             {

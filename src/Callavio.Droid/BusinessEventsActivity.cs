@@ -64,7 +64,7 @@ namespace Callavio.Droid
             WorkingContext = BusinessEventsManager.WorkingContextType.Loading;
 
             SetContentView(Resource.Layout.BusinessEventsView);
-            LstBusinessEvents = FindViewById<ListView>(Android.Resource.Layout.SimpleListItem1);
+            LstBusinessEvents = FindViewById<ListView>(Android.Resource.Id.List);
             this.RegisterForContextMenu(FindViewById<ListView>(Android.Resource.Id.List));
             
             RadioGroupContext = FindViewById<RadioGroup>(Resource.Id.RadioGroupContext);
@@ -77,7 +77,7 @@ namespace Callavio.Droid
             EditBarCode = FindViewById<EditText>(Resource.Id.EditBarCode);
             EditBarCode.RequestFocus();
             InputMethodManager InputManager = (InputMethodManager)this.GetSystemService(Context.InputMethodService);
-            InputManager.HideSoftInputFromInputMethod(EditBarCode.WindowToken, HideSoftInputFlags.None);
+            InputManager.HideSoftInputFromWindow(EditBarCode.WindowToken, HideSoftInputFlags.None);
             EditBarCode.TextChanged += EditBarCode_TextChanged;
 
             BtnCheck = FindViewById<Button>(Resource.Id.BtnCheck);

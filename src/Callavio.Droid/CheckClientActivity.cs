@@ -231,7 +231,7 @@ namespace Callavio.Droid
         {
             // normalement, la recupération du gps intervient avant mais on sait jamais
             GpsTimer = new System.Timers.Timer(10 * 1000);
-            GpsTimer.Interval = 1000;
+            GpsTimer.Interval = 10 * 1000;
             GpsTimer.Elapsed += GpsTimerCallBack;
             GpsTimer.Enabled = true;
             GpsTimer.Start();

@@ -26,7 +26,7 @@ namespace Callavio.Droid
 
             SetContentView(Resource.Layout.LogsLayout);
 
-            LstLogs = FindViewById<ListView>(Android.Resource.Layout.SimpleListItem1);
+            LstLogs = FindViewById<ListView>(Android.Resource.Id.List);
         }
 
         protected override void OnResume()

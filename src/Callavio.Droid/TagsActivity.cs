@@ -50,7 +50,7 @@ namespace Callavio.Droid
             BeList = BusinessEventsManager.GetBusinessEvents(Be.ClientId, Be.DestAddress, Be.DestName, Be.CreationDate, Be.Type);
             if (BeList.Count > 0)
             {
-                LstTags = FindViewById<ListView>(Android.Resource.Layout.SimpleListItem1);
+                LstTags = FindViewById<ListView>(Android.Resource.Id.List);
                 RegisterForContextMenu(FindViewById<ListView>(Android.Resource.Id.List));
                 BtnValid = FindViewById<Button>(Resource.Id.ButtonValid);
                 BtnValid.Click += delegate (object sender, EventArgs e) { ValidateBusinessEvent(); };
@@ -72,7 +72,7 @@ namespace Callavio.Droid
                 EditBarCode = FindViewById<EditText>(Resource.Id.EditBarCode);
                 EditBarCode.RequestFocus();
                 InputMethodManager inputManager = (InputMethodManager)this.GetSystemService(Context.InputMethodService);
-                inputManager.HideSoftInputFromInputMethod(EditBarCode.WindowToken, HideSoftInputFlags.None);
+                inputManager.HideSoftInputFromWindow(EditBarCode.WindowToken, HideSoftInputFlags.None);
                 EditBarCode.TextChanged += new EventHandler<Android.Text.TextChangedEventArgs>(EditBarCode_TextChanged);
                 TextView txtReceiverName = FindViewById<TextView>(Resource.Id.TextViewReceiverName);
                 TextView txtReceiverAddress = FindViewById<TextView>(Resource.Id.TextViewReceiverAddress);
@@ -113,7 +113,7 @@ namespace Callavio.Droid
                     {
                         if (TagsList.Where(Whr => Whr.DetailTag == BarCode).Count() == 0)
                         {
-                            soundToPlay = !TagsManager.ScanNewTag(WorkingContext, Be, BarCode);
+                            soundToPlay |= !TagsManager.ScanNewTag(WorkingContext, Be, BarCode);
                         }
                         else
                         {

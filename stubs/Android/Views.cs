@@ -262,7 +262,7 @@ namespace Android.Views.InputMethods
     // no keyboard on the device stand-in: nothing to do
     public class InputMethodManager
     {
-        public bool HideSoftInputFromInputMethod(object token, HideSoftInputFlags flags)
+        public bool HideSoftInputFromWindow(object windowToken, HideSoftInputFlags flags)
         {
             return true;
         }
